@@ -1,0 +1,9 @@
+namespace LANNOLOR.Amelia.Tools.InterpolationEngine
+{
+    /// <summary>
+    ///     The network info.
+    /// </summary>
+    public class NetworkInfo
+    {
+    }
+}

@@ -12,7 +12,6 @@ using LANNOLOR.Amelia.SharedComponents.Constants;
 using LANNOLOR.Amelia.SharedComponents.Utility;
 using LANNOLOR.Amelia.Tools.InterpolationEngine.Properties;
 using LANNOLOR.Amelia.DataModule.Interface;
-using LANNOLOR.Amelia.DataModule.Interface.Enums;
 using LANNOLOR.Amelia.DataModule.Interface.Services;
 using LANNOLOR.Amelia.DataModule.Interface.Services.Table;
 using LANNOLOR.Amelia.MapView.Interface.Services;
@@ -246,6 +245,174 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
                 }
                 // This fires once per record, not only for records that changed, so progress
                 // tracks the count that was announced at the start.
+                _workItem.EventTopics["StatusUpdate"].Fire(this, new StatusInfoEventArgs("Interpolation", false, TraceEventType.Information, -1, 100));
+            }
+            return iupdated;
+        }
+
+        /// <summary>
+        ///     Assigns to each target the value of the raster grid cell that holds it. The file is an
+        ///     ESRI ASCII grid whose first data row is the northern one. A target outside the grid or
+        ///     on a NODATA cell gets nothing.
+        /// </summary>
+        /// <returns>
+        ///     Number of modified items.
+        /// </returns>
+        public int AssignFromRaster(string rasterFile, int item, string targetTable, string targetField, bool onlynull, bool onlyselected, bool onlyinside, int changestatus, int newstatus, int changestatusF, string newstatusF, bool isValAsMissing, string strVal)
+        {
+            var header = new Dictionary<string, double>(StringComparer.OrdinalIgnoreCase);
+            double[] cells;
+            try
+            {
+                string[] words = System.IO.File.ReadAllText(rasterFile).Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+                int pos = 0;
+                // Each header line is a keyword and a number; the cell values start at the first number.
+                for (double value; !double.TryParse(words[pos], NumberStyles.Float, CultureInfo.InvariantCulture, out value); pos += 2)
+                {
+                    header[words[pos]] = double.Parse(words[pos + 1], CultureInfo.InvariantCulture);
+                }
+                cells = words.Skip(pos).Select(word => double.Parse(word, CultureInfo.InvariantCulture)).ToArray();
+                if (cells.Length < header["ncols"] * header["nrows"])
+                {
+                    throw new FormatException(rasterFile + " holds fewer cells than ncols x nrows.");
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(Resources.AutoAssignProcessor_Assignment_failed + ex.Message);
+                return 0;
+            }
+            int ncols = (int)header["ncols"], nrows = (int)header["nrows"];
+            double nodata;
+            if (!header.TryGetValue("NODATA_value", out nodata))
+            {
+                nodata = double.NaN;
+            }
+            return AssignToEach(targetTable, targetField, onlynull, onlyselected, changestatus, newstatus, changestatusF, newstatusF, isValAsMissing, strVal, point =>
+            {
+                int col = (int)Math.Floor((point.X - header["xllcorner"]) / header["cellsize"]);
+                int row = nrows - 1 - (int)Math.Floor((point.Y - header["yllcorner"]) / header["cellsize"]);
+                if (col < 0 || col >= ncols || row < 0 || row >= nrows || cells[row * ncols + col] == nodata)
+                {
+                    return null;
+                }
+                return cells[row * ncols + col];
+            });
+        }
+
+        /// <summary>
+        ///     Copies to each target the value of the nearest source feature within searchRadius (0
+        ///     means no limit). Sources without a value, or holding the marker when isValAsMissing, are
+        ///     skipped.
+        /// </summary>
+        /// <returns>
+        ///     Number of modified items.
+        /// </returns>
+        public int AssignFeatureClosest(string sourceTable, string sourceField, string targetTable, string targetField, bool onlynull, bool onlyselected, bool onlyinside, int changestatus, int newstatus, int changestatusF, string newstatusF, double searchRadius, bool isValAsMissing, string strVal)
+        {
+            double dAsMissingVal;
+            double.TryParse(strVal, out dAsMissingVal);
+            var sourceMuids = _dataTables.DataSource.GetMUIDs(sourceTable);
+            var source = (IMUGeomTable)_dataTables.GetCSTable(sourceTable);
+            return AssignToEach(targetTable, targetField, onlynull, onlyselected, changestatus, newstatus, changestatusF, newstatusF, isValAsMissing, strVal, point =>
+            {
+                string closest = null;
+                double minDist = double.MaxValue;
+                foreach (string sourceMUID in sourceMuids)
+                {
+                    List<Point2D> sourcePoints = source.GetGeometry(sourceMUID);
+                    if (sourcePoints == null
+                        || GetValueByType(sourceTable, sourceMUID, sourceField) == null
+                        || (isValAsMissing && source.GetDouble(sourceMUID, sourceField) == dAsMissingVal))
+                    {
+                        continue;
+                    }
+                    // Measured as IDWInterpolate measures it: to the segment of a two-point source,
+                    // otherwise to its first point.
+                    double dist = sourcePoints.Count == 2
+                        ? FindDistanceToSegment(point, sourcePoints[0], sourcePoints[1])
+                        : Math.Sqrt(DistanceSquared(sourcePoints[0], point));
+                    if ((searchRadius == 0 || dist <= searchRadius) && dist < minDist)
+                    {
+                        minDist = dist;
+                        closest = sourceMUID;
+                    }
+                }
+                return closest == null ? null : GetValueByType(sourceTable, closest, sourceField);
+            });
+        }
+
+        /// <summary>
+        ///     Assigns to each target the inverse-distance value of up to maxPoints sources within
+        ///     searchRadius. A target with no usable source gets nothing.
+        /// </summary>
+        /// <returns>
+        ///     Number of modified items.
+        /// </returns>
+        public int AssignFeatureIDW(string sourceTable, string sourceField, string targetTable, string targetField, bool onlynull, bool onlyselected, bool onlyinside, int changestatus, int newstatus, int changestatusF, string newstatusF, double searchRadius, int maxPoints, bool isValAsMissing, string strVal)
+        {
+            double dAsMissingVal;
+            double.TryParse(strVal, out dAsMissingVal);
+            return AssignToEach(targetTable, targetField, onlynull, onlyselected, changestatus, newstatus, changestatusF, newstatusF, isValAsMissing, strVal, point =>
+            {
+                bool bUpdated;
+                double value = IDWInterpolate(searchRadius, maxPoints, point, sourceTable, sourceField, isValAsMissing, dAsMissingVal, out bUpdated);
+                return value == double.MinValue ? null : (object)value;
+            });
+        }
+
+        /// <summary>
+        ///     Writes the value that valueAt gives for the first point of each target's geometry, with
+        ///     the selection, missing rule and status writes of AssignFixedValue. A null value writes
+        ///     nothing.
+        /// </summary>
+        /// <returns>
+        ///     Number of modified items.
+        /// </returns>
+        private int AssignToEach(string targetTable, string targetField, bool onlynull, bool onlyselected, int changestatus, int newstatus, int changestatusF, string newstatusF, bool isValAsMissing, string strVal, Func<Point2D, object> valueAt)
+        {
+            int iupdated = 0;
+            var selected = _GetMUIDsToInterpolate(targetTable, onlyselected);
+            _workItem.EventTopics["StatusUpdate"].Fire(selected.Count(), new StatusInfoEventArgs("Processing start", false, TraceEventType.Information, -1, 100));
+            var table = (IMUGeomTable)_dataTables.GetCSTable(targetTable);
+            double dAsMissingVal;
+            double.TryParse(strVal, out dAsMissingVal);
+
+            foreach (string muid in selected)
+            {
+                try
+                {
+                    double? targetValue = table.GetDouble(muid, targetField);
+                    object value = null;
+                    if (!onlynull || !targetValue.HasValue || (isValAsMissing && targetValue.Value == dAsMissingVal))
+                    {
+                        value = valueAt(table.GetGeometry(muid)[0]);
+                    }
+                    if (value != null)
+                    {
+                        SetValueByType(targetTable, muid, targetField, value);
+                        iupdated++;
+                        if (changestatus > -1)
+                        {
+                            table.SetValueByCommand(muid, "Element_S", newstatus.ToString(CultureInfo.InvariantCulture));
+                        }
+                        if (changestatusF > -1)
+                        {
+                            string muid6 = null;
+                            _dataTables["m_Status"].MultiDeleteByCommand(_dataTables["m_Status"].GetMUIDs("ItemMUID", muid));
+                            var data = new Dictionary<string, object>();
+                            data.Add("ItemMUID", muid);
+                            data.Add("TableName", targetTable);
+                            data.Add("FieldName", targetField);
+                            data.Add("StatusText", newstatusF);
+                            _dataTables["m_Status"].InsertByCommand(ref muid6, null, data);
+                        }
+                    }
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(Resources.AutoAssignProcessor_Assignment_failed + ex.Message);
+                }
                 _workItem.EventTopics["StatusUpdate"].Fire(this, new StatusInfoEventArgs("Interpolation", false, TraceEventType.Information, -1, 100));
             }
             return iupdated;

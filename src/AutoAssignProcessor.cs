@@ -501,27 +501,29 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
 
                 double val;
 
-                // Only the first maxpoints sources that pass are taken, in table order, not the
-                // nearest ones. The missing marker excludes a source only on this path.
+                // The first maxpoints usable sources fill the slots; after that a nearer one replaces
+                // the farthest kept, which the sort at the end of the loop keeps in the last slot. The
+                // missing marker excludes a source only when isAsMissingVal is set.
                 if (tempDist <= SearchTol 
                     && i < maxpoints
                     && attribValue != null
                     && double.TryParse(attribValue.ToString(), out val)
-                    && val != dAsMissingVal)
+                    && !(isAsMissingVal && val == dAsMissingVal))
                 {
                     dInterpolated[i] = tempDist;
                     valueArr[i] = Convert.ToDouble(attribValue);
                     i++;
                 }
-                else if (tempDist <= SearchTol && tempDist < valueArr[maxpoints - 1])
+                else if (tempDist <= SearchTol && tempDist < dInterpolated[maxpoints - 1])
                 {
                     
-                    if (double.TryParse(attribValue.ToString(), out val))
+                    if (double.TryParse(attribValue.ToString(), out val) && !(isAsMissingVal && val == dAsMissingVal))
                     {
                         dInterpolated[maxpoints - 1] = tempDist;
                         valueArr[maxpoints - 1] = val;
                     }
                 }
+                Array.Sort(dInterpolated, valueArr);
             }
 
             // Sorts the distances ascending and carries the values along with them. The MaxValue
@@ -540,7 +542,7 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
                 {
                     tempDist = 0;
                     k = 0;
-                    while (dInterpolated[k] == 0)
+                    while (k < i && dInterpolated[k] == 0)
                     {
                         tempDist += valueArr[k];
                         k++; //count number of exact hits

@@ -1,5 +1,4 @@
 using System.IO;
-using LANNOLOR.Amelia.SharedComponents.Constants;
 using Xunit;
 
 namespace LANNOLOR.Amelia.Tools.InterpolationEngine.Tests
@@ -7,27 +6,13 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine.Tests
     /// <summary>One test a job: each of the six methods through the engine, as the host starts it.</summary>
     public class JobTests
     {
-        private static InterpolationToolParameters NodeLevels(InterpolationToolParameters.AssignMethod method)
-        {
-            return new InterpolationToolParameters
-            {
-                assigmentMethod = (int)method,
-                TargetLayer = Layers.Node,
-                TargetAttribute = "Level",
-                SourceLayer = Layers.Node,
-                SourceAttribute = "Level",
-                bOverallMissingValues = true,
-                iMaxFeatureSkip = 2,
-            };
-        }
-
         [Fact]
         public void RasterGridWritesTheValueOfTheCellHoldingEachTarget()
         {
             string grid = Path.GetTempFileName();
             File.WriteAllText(grid, "ncols 3\nnrows 2\nxllcorner -0.5\nyllcorner -3\ncellsize 2\n1 2 3\n4 5 6\n");
             var model = Models.Line();
-            var param = NodeLevels(InterpolationToolParameters.AssignMethod.RasterGrid);
+            var param = Models.NodeLevels(InterpolationToolParameters.AssignMethod.RasterGrid);
             param.sRasterFile = grid;
             param.bOverallMissingValues = false;
 
@@ -39,7 +24,7 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine.Tests
         public void NearestFeatureCopiesTheClosestSourceValue()
         {
             var model = Models.Line();
-            Assert.Equal(1, Models.Run(model, NodeLevels(InterpolationToolParameters.AssignMethod.NearestFeature)));
+            Assert.Equal(1, Models.Run(model, Models.NodeLevels(InterpolationToolParameters.AssignMethod.NearestFeature)));
             Assert.Equal(10, model.Level("N2"));
         }
 
@@ -47,7 +32,7 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine.Tests
         public void IdwInterpolationWeightsSourcesByInverseDistance()
         {
             var model = Models.Line();
-            Assert.Equal(1, Models.Run(model, NodeLevels(InterpolationToolParameters.AssignMethod.IDWInterpolation)));
+            Assert.Equal(1, Models.Run(model, Models.NodeLevels(InterpolationToolParameters.AssignMethod.IDWInterpolation)));
             Assert.Equal(12.5, model.Level("N2").Value, 9);
         }
 
@@ -55,7 +40,7 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine.Tests
         public void NetworkNeighbourCopiesTheUpstreamElementValue()
         {
             var model = Models.Line();
-            var param = NodeLevels(InterpolationToolParameters.AssignMethod.NetworkNeighobour);
+            var param = Models.NodeLevels(InterpolationToolParameters.AssignMethod.NetworkNeighobour);
             param.assigmentOption = (int)InterpolationToolParameters.AssignOption.UpstreamElement;
             Assert.Equal(1, Models.Run(model, param));
             Assert.Equal(10, model.Level("N2"));
@@ -65,7 +50,7 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine.Tests
         public void NetworkInterpolationWeightsUpstreamAndDownstreamByDistance()
         {
             var model = Models.Line();
-            Assert.Equal(1, Models.Run(model, NodeLevels(InterpolationToolParameters.AssignMethod.NetworkInterpolation)));
+            Assert.Equal(1, Models.Run(model, Models.NodeLevels(InterpolationToolParameters.AssignMethod.NetworkInterpolation)));
             Assert.Equal(12.5, model.Level("N2").Value, 9);
         }
 
@@ -73,7 +58,7 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine.Tests
         public void DirectValueWritesTheFixedValue()
         {
             var model = Models.Line();
-            var param = NodeLevels(InterpolationToolParameters.AssignMethod.DirectValue);
+            var param = Models.NodeLevels(InterpolationToolParameters.AssignMethod.DirectValue);
             param.dFixedValue = 7;
             Assert.Equal(1, Models.Run(model, param));
             Assert.Equal(new double?[] { 10, 7, 20 }, new[] { model.Level("N1"), model.Level("N2"), model.Level("N3") });

@@ -1,4 +1,5 @@
 using System.Linq;
+using LANNOLOR.Amelia.SharedComponents.Constants;
 using LANNOLOR.Amelia.DataModule;
 using LANNOLOR.Amelia.DataModule.Interface.Services;
 using LANNOLOR.Amelia.MapView.Interface.Services;
@@ -42,6 +43,21 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine.Tests
             workItem.Services.Add<IMapViewAccessor>(mapView);
             new InterpolationEngine(workItem, param, false);
             return param.nProcessedFeatures;
+        }
+
+        /// <summary>Node levels from node levels, only where missing, from up to two sources.</summary>
+        public static InterpolationToolParameters NodeLevels(InterpolationToolParameters.AssignMethod method)
+        {
+            return new InterpolationToolParameters
+            {
+                assigmentMethod = (int)method,
+                TargetLayer = Layers.Node,
+                TargetAttribute = "Level",
+                SourceLayer = Layers.Node,
+                SourceAttribute = "Level",
+                bOverallMissingValues = true,
+                iMaxFeatureSkip = 2,
+            };
         }
 
         public static double? Level(this CsvDataModule model, string muid)

@@ -6,7 +6,7 @@ using Method = LANNOLOR.Amelia.Tools.InterpolationEngine.InterpolationToolParame
 
 namespace LANNOLOR.Amelia.Tools.InterpolationEngine.Tests
 {
-    /// <summary>The rules the jobs rest on, through each of the three loops that apply them.</summary>
+    /// <summary>The rules the jobs rest on, through each of the three loops that apply them. Empty-only is in JobTests.</summary>
     public class RuleTests
     {
         private static readonly string[] Nodes = { "N1", "N2", "N3" };
@@ -28,15 +28,12 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine.Tests
         }
 
         [Theory]
-        [InlineData(Method.DirectValue, true, false, null, "N2")]
         [InlineData(Method.DirectValue, true, true, null, "N2,N3")]
         [InlineData(Method.DirectValue, false, false, null, "N1,N2,N3")]
         [InlineData(Method.DirectValue, false, false, "N1;N3", "N1,N3")]
-        [InlineData(Method.NearestFeature, true, false, null, "N2")]
         [InlineData(Method.NearestFeature, true, true, null, "N2,N3")]
         [InlineData(Method.NearestFeature, false, false, null, "N1,N2,N3")]
         [InlineData(Method.NearestFeature, false, false, "N1;N3", "N1,N3")]
-        [InlineData(Method.NetworkNeighobour, true, false, null, "N2")]
         [InlineData(Method.NetworkNeighobour, true, true, null, "N2,N3")]
         [InlineData(Method.NetworkNeighobour, false, false, null, "N1,N2,N3")]
         [InlineData(Method.NetworkNeighobour, false, false, "N1;N3", "N1,N3")]

@@ -32,12 +32,19 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
         private WorkItem _workItem;
 
         /// <summary>
+        /// True when the tool runs in preview mode: values are computed and counted, but not written.
+        /// </summary>
+        public bool PreviewMode { get; set; }
+
+        /// <summary>
         /// Writes one value into a field, converting it to its invariant string form first. A null
         /// value clears the field. A non-null value is written only when the column is Double,
-        /// String, DateTime or Int32; for any other column type nothing is written.
+        /// String, DateTime or Int32; for any other column type nothing is written. In preview mode
+        /// nothing is written.
         /// </summary>
         private void SetValueByType(string targetTable, string muid, string targetField, object value)
         {
+            if (PreviewMode) return;
 
             if (value != null)
             {
@@ -668,6 +675,8 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
 
                 double targetValtemp, dAsMissingVal;
                 double.TryParse(strVal, out dAsMissingVal);
+                // Neighbours holding the marker are passed over only when isValAsMissing is set.
+                double? nullValue = isValAsMissing ? dAsMissingVal : (double?)null;
                 // Pass one computes values for every target record into nodeToValueHash without
                 // writing anything. Pass two writes only the records chosen by onlyselected.
                 foreach (string nodeMUID in nodes)
@@ -707,18 +716,20 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
                                 case 0: //Nearest node
                                     sourceMuidToCopyValueFrom = GetClosest(
                                         nodeMUID, 
+                                        targetMUTable,
                                         MergeFeatureLists(connections), 
                                         sourceMUTable, 
                                         sourceField, 
-                                        dAsMissingVal);
+                                        nullValue);
                                     break;
                                 case 1: //Upstream Element
                                     sourceMuidToCopyValueFrom = GetClosest(
                                         nodeMUID, 
+                                        targetMUTable,
                                         connections.UpstreamFeatures, 
                                         sourceMUTable, 
                                         sourceField,
-                                        dAsMissingVal);
+                                        nullValue);
                                     break;
                                 case 3: //Upstream Max Value
                                     sourceMuidToCopyValueFrom = GetMax(
@@ -726,7 +737,7 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
                                         sourceMUTable, 
                                         sourceField, 
                                         out maxval,
-                                        dAsMissingVal);
+                                        nullValue);
                                     break;
                                 case 4: //Upstream Min Value
                                     sourceMuidToCopyValueFrom = GetMin(
@@ -734,16 +745,17 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
                                         sourceMUTable,
                                         sourceField,
                                         out minval,
-                                        dAsMissingVal);
+                                        nullValue);
                                     break;
                                 case 2: //Downstream Element
 
                                     sourceMuidToCopyValueFrom = GetClosest(
                                         nodeMUID,
+                                        targetMUTable,
                                         connections.DownstreamFeatures,
                                         sourceMUTable,
                                         sourceField,
-                                        dAsMissingVal);
+                                        nullValue);
                                     break;
                                 case 5: //Downstream Max value
 
@@ -752,7 +764,7 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
                                         sourceMUTable,
                                         sourceField,
                                         out maxval,
-                                        dAsMissingVal);
+                                        nullValue);
                                     break;
                                 case 6: //Downstream Min value
 
@@ -761,7 +773,7 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
                                         sourceMUTable,
                                         sourceField,
                                         out minval,
-                                        dAsMissingVal);
+                                        nullValue);
                                     break;
                                 case 7: //Neighbor Max Value
 
@@ -770,7 +782,7 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
                                         sourceMUTable,
                                         sourceField,
                                         out maxval,
-                                        dAsMissingVal);
+                                        nullValue);
                                     break;
                                 case 8: //Neighbor Min value
                                     sourceMuidToCopyValueFrom = GetMin(
@@ -778,13 +790,12 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
                                         sourceMUTable,
                                         sourceField,
                                         out maxval,
-                                        dAsMissingVal);
+                                        nullValue);
                                     break;
                             }
-                            // The helpers return "" when no candidate qualifies, so a null check
-                            // lets "" through. The lookup on "" then fails inside the try and
-                            // shows a message box.
-                            if (sourceMuidToCopyValueFrom!=null)
+                            // The helpers return "" when no candidate qualifies, and the target
+                            // then gets no value.
+                            if (!string.IsNullOrEmpty(sourceMuidToCopyValueFrom))
                             {
                                 try
                                 {
@@ -886,6 +897,8 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
         /// </summary>
         /// <param name="muid0">
         /// </param>
+        /// <param name="targetTable">
+        /// </param>
         /// <param name="muids">
         /// </param>
         /// <param name="table">
@@ -897,6 +910,7 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
         /// </returns>
         public string GetClosest(
             string muid0,
+            IMUTable targetTable,
             List<string> muids,
             IMUTable table,
             string sourceField,
@@ -913,10 +927,9 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
                 return null;
             }
 
-            // Both the anchor and the candidates are read from the same table, so the anchor MUID
-            // must have geometry in the source table. Only the first point of each geometry is
-            // compared.
-            List<Point2D> pnts = ((IMUGeomTable)table).GetGeometry(muid0);
+            // The anchor is read from the target table and the candidates from the source table.
+            // Only the first point of each geometry is compared.
+            List<Point2D> pnts = ((IMUGeomTable)targetTable).GetGeometry(muid0);
 
             foreach (string muid in muids)
             {
@@ -1136,12 +1149,13 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
                             //try to interpolate on nodes with no data
                             {
                                 if (NetInterpolate(upmuid, netWork, targetTable, sourceTable, sourceField, 
-                                    maxhops, 1, out Sdupstr, out tempValue))
+                                    maxhops, 1, out double upValue, out tempValue))
                                 {
                                     tempDist += tempValue;
                                     if (tempDist < SdupstrDist)
                                     {
                                         SdupstrDist = tempDist;
+                                        Sdupstr = upValue;
                                     }
                                 }
                                 else
@@ -1182,12 +1196,13 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
                             if (--maxhops >= 0) //try to interpolate on nodes with no data
                             {
                                 if (NetInterpolate(downm, netWork, targetTable, sourceTable, sourceField, 
-                                    maxhops, 2, out oInterpolatedValue, out tempValue))
+                                    maxhops, 2, out double downValue, out tempValue))
                                 {
                                     tempDist += tempValue;
                                     if (tempDist < SdnstrDist)
                                     {
                                         SdnstrDist = tempDist;
+                                        oInterpolatedValue = downValue;
                                     }
                                 }
                                 else
@@ -1204,7 +1219,8 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
                 }
             }
             // 1.0E+30 marks a side with no value found. If one side is missing, the result is that
-            // side's value and its distance.
+            // side's value and its distance; if both are, there is no result.
+            if (SdnstrDist == 1.0E+30 && SdupstrDist == 1.0E+30) return false;
             double sum = SdupstrDist + SdnstrDist;
 
             if (SdnstrDist == 1.0E+30)

@@ -47,15 +47,16 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
             int newstatus = -1;
             int result = 0;
             Param.nProcessedFeatures = 0;
-            // Record status is changed only when it is enabled and a status was chosen.
+            // Record status is changed only when it is enabled, a status was chosen and this is no
+            // preview.
             // changestatus then carries the index, which AutoAssignProcessor treats as on when it
             // is above -1.
-            if ((param.bOverallChangeStatus) && (param.iRecordStatus != -1))
+            if ((param.bOverallChangeStatus) && (param.iRecordStatus != -1) && !bPreviewMode)
             {
                 changestatus = param.iRecordStatusIndex;
                 newstatus = param.iRecordStatus;
             }
-            if ((param.bOverallChangeAttributeStatus) && (param.sAttributeStatus != null))
+            if ((param.bOverallChangeAttributeStatus) && (param.sAttributeStatus != null) && !bPreviewMode)
             {
                 // Any value above -1 turns on the attribute status entry in m_Status.
                 changestatusF = 1;
@@ -65,7 +66,7 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
             // not put back if the assignment throws.
             CultureInfo c = Thread.CurrentThread.CurrentCulture;
 
-            Assigner = new AutoAssignProcessor(_workItem);
+            Assigner = new AutoAssignProcessor(_workItem) { PreviewMode = bPreviewMode };
             IDataTableContainer dataTables = workItem.Services.Get<IDataTableContainer>(true);
             // Every write of the chosen method runs inside one transaction. The finally block ends
             // it even after an exception, so a failed run never leaves it open.

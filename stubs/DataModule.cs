@@ -66,13 +66,18 @@ namespace LANNOLOR.Amelia.DataModule
                     links.Where(link => link[1] == node).Select(link => link[2])));
         }
 
-        /// <summary>Each link with the links that end at its from node and start at its to node.</summary>
-        public Dictionary<string, INetworkConnections> GetNetworkLinks(string linkTable)
+        /// <summary>
+        /// Each link with its from and to node for the node table, else with the links that end at its
+        /// from node and start at its to node.
+        /// </summary>
+        public Dictionary<string, INetworkConnections> GetNetworkLinks(string table)
         {
-            var links = Links(linkTable);
-            return links.ToDictionary(link => link[0], link => (INetworkConnections)new Connections(
-                links.Where(up => up[2] == link[1]).Select(up => up[0]),
-                links.Where(down => down[1] == link[2]).Select(down => down[0])));
+            var links = Links(table == "msm_Node" ? "msm_Link" : table);
+            return links.ToDictionary(link => link[0], link => (INetworkConnections)(table == "msm_Node"
+                ? new Connections(new[] { link[1] }, new[] { link[2] })
+                : new Connections(
+                    links.Where(up => up[2] == link[1]).Select(up => up[0]),
+                    links.Where(down => down[1] == link[2]).Select(down => down[0]))));
         }
 
         /// <summary>MUID, FromNodeID and ToNodeID of each row; none for a model without the table.</summary>

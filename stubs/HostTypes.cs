@@ -77,7 +77,7 @@ namespace LANNOLOR.Amelia.DataModule.Interface
 
         Dictionary<string, INetworkConnections> GetNetworkNodes();
 
-        Dictionary<string, INetworkConnections> GetNetworkLinks(string linkTable);
+        Dictionary<string, INetworkConnections> GetNetworkLinks(string table);
     }
 }
 

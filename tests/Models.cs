@@ -36,12 +36,17 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine.Tests
         /// <summary>Runs the engine as the host does, with the given MUIDs as the target layer's selection.</summary>
         public static int Run(CsvDataModule model, InterpolationToolParameters param, params string[] selected)
         {
+            return Run(model, param, false, selected);
+        }
+
+        public static int Run(CsvDataModule model, InterpolationToolParameters param, bool preview, params string[] selected)
+        {
             var mapView = new MapViewAccessor();
             mapView.Selection[ToolUtil.GetLayerTableName(param.TargetLayer)] = selected.ToList();
             var workItem = new WorkItem();
             workItem.Services.Add<IDataTableContainer>(model);
             workItem.Services.Add<IMapViewAccessor>(mapView);
-            new InterpolationEngine(workItem, param, false);
+            new InterpolationEngine(workItem, param, preview);
             return param.nProcessedFeatures;
         }
 

@@ -77,7 +77,35 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine.Tests
             Assert.Equal(Nodes.Take(attributeStatus == null ? 0 : 3), model.DataSource.GetMUIDs("m_Status").Select(s => model["m_Status"].GetString(s, "ItemMUID")).OrderBy(n => n));
         }
 
-        /// <summary>T (empty) at 0 0 with upstream U1-U3 and downstream D1-D3 at distances 1, 2, 3 (D1 at 0.5); X is off the network.</summary>
+        [Fact]
+        public void PreviewCountsButWritesNothing()
+        {
+            var model = Three();
+            var param = FromSrc(Method.DirectValue);
+            param.bOverallChangeStatus = true;
+            param.iRecordStatus = 3;
+            param.bOverallChangeAttributeStatus = true;
+            param.sAttributeStatus = "Checked";
+
+            Assert.Equal(1, Models.Run(model, param, true));
+            Assert.Equal(Three().ToCsv("msm_Node") + Three().ToCsv("m_Status"), model.ToCsv("msm_Node") + model.ToCsv("m_Status"));
+        }
+
+        /// <summary>Links take their from node's value; L2's from node N2 has none.</summary>
+        [Fact]
+        public void NetworkNeighbourMeasuresFromTheTargetTable()
+        {
+            var model = Models.Line();
+            var param = Models.NodeLevels(Method.NetworkNeighobour);
+            param.assigmentOption = (int)InterpolationToolParameters.AssignOption.UpstreamElement;
+            param.TargetLayer = SharedComponents.Constants.Layers.Link;
+            param.TargetAttribute = "Slope";
+
+            Assert.Equal(1, Models.Run(model, param));
+            Assert.Equal(new double?[] { 10, null }, new[] { "L1", "L2" }.Select(l => model.GetCSTable("msm_Link").GetDouble(l, "Slope")));
+        }
+
+        /// <summary>T (empty) at 0 0 with upstream U1-U3 and downstream D1-D3 at distances 1, 2, 3 (D1 at 0.5), D2 holding 0; X is off the network.</summary>
         [Theory]
         [InlineData(InterpolationToolParameters.AssignOption.ClosestNode, 6)]
         [InlineData(InterpolationToolParameters.AssignOption.UpstreamElement, 5)]
@@ -85,13 +113,13 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine.Tests
         [InlineData(InterpolationToolParameters.AssignOption.UpstreamMaxValue, 9)]
         [InlineData(InterpolationToolParameters.AssignOption.UpstreamMinValue, 2)]
         [InlineData(InterpolationToolParameters.AssignOption.DownlstreamMaxValue, 8)]
-        [InlineData(InterpolationToolParameters.AssignOption.DownstreamMinValue, 1)]
+        [InlineData(InterpolationToolParameters.AssignOption.DownstreamMinValue, 0)]
         [InlineData(InterpolationToolParameters.AssignOption.MaxValueNeighbours, 9)]
-        [InlineData(InterpolationToolParameters.AssignOption.MinValueNeighbours, 1)]
+        [InlineData(InterpolationToolParameters.AssignOption.MinValueNeighbours, 0)]
         public void NetworkNeighbourOptionsPickTheirElement(InterpolationToolParameters.AssignOption option, double expected)
         {
             var model = Models.Model(
-                "msm_Node", "MUID,Level:Double,Geometry\nT,,0 0\nU1,5,-1 0\nU2,9,0 2\nU3,2,0 3\nD1,6,0.5 0\nD2,1,2 0\nD3,8,0 -3\nX,,9 9",
+                "msm_Node", "MUID,Level:Double,Geometry\nT,,0 0\nU1,5,-1 0\nU2,9,0 2\nU3,2,0 3\nD1,6,0.5 0\nD2,0,2 0\nD3,8,0 -3\nX,,9 9",
                 "msm_Link", "MUID,FromNodeID:String,ToNodeID:String\nA,U1,T\nB,U2,T\nC,U3,T\nD,T,D1\nE,T,D2\nF,T,D3");
             var param = Models.NodeLevels(Method.NetworkNeighobour);
             param.assigmentOption = (int)option;
@@ -124,6 +152,26 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine.Tests
 
             Assert.Equal(2, Models.Run(model, param));
             Assert.Equal(new double?[] { null, 15, null, 20 }, new[] { "B", "C", "D", "F" }.Select(model.Level));
+        }
+
+        /// <summary>
+        ///     T (empty) has A (10) and D (20) one away, and beyond them empty B and E, which reach C (30)
+        ///     and F (40) farther on. L7 has no neighbours and gets nothing.
+        /// </summary>
+        [Fact]
+        public void NetworkInterpolationKeepsTheNearestValueOfEachSide()
+        {
+            var model = Models.Model(
+                "msm_Node", "MUID,Level:Double,Geometry\nT,,0 0\nA,10,-1 0\nB,,0 -2\nC,30,0 -4\nD,20,1 0\nE,,0 2\nF,40,0 4",
+                "msm_Link", "MUID,FromNodeID:String,ToNodeID:String,Slope:Double,Geometry\nL1,A,T,,0 0\nL2,B,T,,0 0\nL3,C,B,,0 0\nL4,T,D,,0 0\nL5,T,E,,0 0\nL6,E,F,,0 0\nL7,X,Y,,9 9");
+            var param = Models.NodeLevels(Method.NetworkInterpolation);
+            param.nNeighbours = 2;
+            Models.Run(model, param);
+            param.TargetLayer = param.SourceLayer = SharedComponents.Constants.Layers.Link;
+            param.TargetAttribute = param.SourceAttribute = "Slope";
+
+            Assert.Equal(0, Models.Run(model, param));
+            Assert.Equal(15, model.Level("T"));
         }
 
         [Fact]

@@ -1239,9 +1239,9 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
                 // 20 at 3 give (1*20 + 3*10) / 4 = 12.5.
                 oInterpolatedValue = ((sum - SdnstrDist) * oInterpolatedValue + (sum - SdupstrDist) * Sdupstr) / sum;
             }
-            // Reports the last measured distance, not the chosen minimum, as the distance through
-            // this element.
-            totalDistance = tempDist;
+            // Reports the distance of the chosen value (of both sides when both have one) as the
+            // distance through this element.
+            totalDistance = sum;
             return true;
         }
 

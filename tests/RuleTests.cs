@@ -156,14 +156,15 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine.Tests
 
         /// <summary>
         ///     T (empty) has A (10) and D (20) one away, and beyond them empty B and E, which reach C (30)
-        ///     and F (40) farther on. L7 has no neighbours and gets nothing.
+        ///     and F (40) farther on. P (empty) has S (20) one away downstream, and upstream empty Q, which
+        ///     has R1 (10) one away and R2 (30) five away. L7 has no neighbours and gets nothing.
         /// </summary>
         [Fact]
         public void NetworkInterpolationKeepsTheNearestValueOfEachSide()
         {
             var model = Models.Model(
-                "msm_Node", "MUID,Level:Double,Geometry\nT,,0 0\nA,10,-1 0\nB,,0 -2\nC,30,0 -4\nD,20,1 0\nE,,0 2\nF,40,0 4",
-                "msm_Link", "MUID,FromNodeID:String,ToNodeID:String,Slope:Double,Geometry\nL1,A,T,,0 0\nL2,B,T,,0 0\nL3,C,B,,0 0\nL4,T,D,,0 0\nL5,T,E,,0 0\nL6,E,F,,0 0\nL7,X,Y,,9 9");
+                "msm_Node", "MUID,Level:Double,Geometry\nT,,0 0\nA,10,-1 0\nB,,0 -2\nC,30,0 -4\nD,20,1 0\nE,,0 2\nF,40,0 4\nP,,10 0\nQ,,9 0\nR1,10,8 0\nR2,30,4 0\nS,20,11 0",
+                "msm_Link", "MUID,FromNodeID:String,ToNodeID:String,Slope:Double,Geometry\nL1,A,T,,0 0\nL2,B,T,,0 0\nL3,C,B,,0 0\nL4,T,D,,0 0\nL5,T,E,,0 0\nL6,E,F,,0 0\nL7,X,Y,,9 9\nL8,R1,Q,,0 0\nL9,R2,Q,,0 0\nL10,Q,P,,0 0\nL11,P,S,,0 0");
             var param = Models.NodeLevels(Method.NetworkInterpolation);
             param.nNeighbours = 2;
             Models.Run(model, param);
@@ -172,6 +173,7 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine.Tests
 
             Assert.Equal(0, Models.Run(model, param));
             Assert.Equal(15, model.Level("T"));
+            Assert.Equal(50.0 / 3, model.Level("P").Value, 9);
         }
 
         [Fact]

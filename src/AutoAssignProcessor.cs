@@ -1106,13 +1106,12 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
             INetworkConnections neighbourConnections;
             double tempDist = 0;
             int origMaxhops = maxhops;
-            double tempValue = 0;
+            double pathDistance = 0;
 
-            double Sdupstr = 0.0;
-            double SDdnstr = 0.0;
+            double upstreamValue = 0.0;
 
-            double SdupstrDist = 1.0E+30;
-            double SdnstrDist = 1.0E+30;
+            double upstreamDistance = 1.0E+30;
+            double downstreamDistance = 1.0E+30;
             totalDistance = 0;
             oInterpolatedValue = 0;
 
@@ -1135,10 +1134,10 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
                         tempDist = Math.Sqrt(DistanceSquared(targetPoints[0], sourcePoints[0]));
                         if (sourceValue.HasValue)
                         {
-                            if (tempDist < SdupstrDist)
+                            if (tempDist < upstreamDistance)
                             {
-                                SdupstrDist = tempDist;
-                                Sdupstr = sourceValue.Value;
+                                upstreamDistance = tempDist;
+                                upstreamValue = sourceValue.Value;
                             }
                         }
                         else if (netWork.TryGetValue(upmuid, out neighbourConnections))
@@ -1149,13 +1148,13 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
                             //try to interpolate on nodes with no data
                             {
                                 if (NetInterpolate(upmuid, netWork, targetTable, sourceTable, sourceField, 
-                                    maxhops, 1, out double upValue, out tempValue))
+                                    maxhops, 1, out double upValue, out pathDistance))
                                 {
-                                    tempDist += tempValue;
-                                    if (tempDist < SdupstrDist)
+                                    tempDist += pathDistance;
+                                    if (tempDist < upstreamDistance)
                                     {
-                                        SdupstrDist = tempDist;
-                                        Sdupstr = upValue;
+                                        upstreamDistance = tempDist;
+                                        upstreamValue = upValue;
                                     }
                                 }
                                 else
@@ -1176,32 +1175,32 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
             maxhops = origMaxhops;
             if (direction != 1)
             {
-                foreach (string downm in connections.DownstreamFeatures)
+                foreach (string downmuid in connections.DownstreamFeatures)
                 {
-                    List<Point2D> sourcePoints = ((IMUGeomTable)sourceTable).GetGeometry(downm);
+                    List<Point2D> sourcePoints = ((IMUGeomTable)sourceTable).GetGeometry(downmuid);
                     if (sourcePoints != null)
                     {
-                        double? sourceValue = sourceTable.GetDouble(downm, sourceField);
+                        double? sourceValue = sourceTable.GetDouble(downmuid, sourceField);
                         tempDist = Math.Sqrt(DistanceSquared(targetPoints[0], sourcePoints[0]));
                         if (sourceValue.HasValue)
                         {
-                            if (tempDist < SdnstrDist)
+                            if (tempDist < downstreamDistance)
                             {
-                                SdnstrDist = tempDist;
+                                downstreamDistance = tempDist;
                                 oInterpolatedValue = sourceValue.Value;
                             }
                         }
-                        else if (netWork.TryGetValue(downm, out neighbourConnections))
+                        else if (netWork.TryGetValue(downmuid, out neighbourConnections))
                         {
                             if (--maxhops >= 0) //try to interpolate on nodes with no data
                             {
-                                if (NetInterpolate(downm, netWork, targetTable, sourceTable, sourceField, 
-                                    maxhops, 2, out double downValue, out tempValue))
+                                if (NetInterpolate(downmuid, netWork, targetTable, sourceTable, sourceField, 
+                                    maxhops, 2, out double downValue, out pathDistance))
                                 {
-                                    tempDist += tempValue;
-                                    if (tempDist < SdnstrDist)
+                                    tempDist += pathDistance;
+                                    if (tempDist < downstreamDistance)
                                     {
-                                        SdnstrDist = tempDist;
+                                        downstreamDistance = tempDist;
                                         oInterpolatedValue = downValue;
                                     }
                                 }
@@ -1220,24 +1219,24 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
             }
             // 1.0E+30 marks a side with no value found. If one side is missing, the result is that
             // side's value and its distance; if both are, there is no result.
-            if (SdnstrDist == 1.0E+30 && SdupstrDist == 1.0E+30) return false;
-            double sum = SdupstrDist + SdnstrDist;
+            if (downstreamDistance == 1.0E+30 && upstreamDistance == 1.0E+30) return false;
+            double sum = upstreamDistance + downstreamDistance;
 
-            if (SdnstrDist == 1.0E+30)
+            if (downstreamDistance == 1.0E+30)
             {
-                sum = SdupstrDist;
-                oInterpolatedValue = Sdupstr;
+                sum = upstreamDistance;
+                oInterpolatedValue = upstreamValue;
             }
-            if (SdupstrDist == 1.0E+30)
+            if (upstreamDistance == 1.0E+30)
             {
-                sum = SdnstrDist;
+                sum = downstreamDistance;
             }
 
-            if (SdnstrDist != 1.0E+30 && SdupstrDist != 1.0E+30)
+            if (downstreamDistance != 1.0E+30 && upstreamDistance != 1.0E+30)
             {
                 // Weights each side by the other side's distance. For example, up 10 at 1 and down
                 // 20 at 3 give (1*20 + 3*10) / 4 = 12.5.
-                oInterpolatedValue = ((sum - SdnstrDist) * oInterpolatedValue + (sum - SdupstrDist) * Sdupstr) / sum;
+                oInterpolatedValue = ((sum - downstreamDistance) * oInterpolatedValue + (sum - upstreamDistance) * upstreamValue) / sum;
             }
             // Reports the distance of the chosen value (of both sides when both have one) as the
             // distance through this element.

@@ -647,7 +647,6 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
 
             int iNodesupdated = 0;
             Hashtable nodeToValueHash = new Hashtable();
-            var info = new NetworkInfo();
             try
             {
                 Dictionary<string, INetworkConnections> network;
@@ -700,9 +699,10 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
                         || (onlynull && (!isValAsMissing) && targetValue.ToString() == "")
                         || (!onlynull))
                     {
-                        // Method 3 picks one neighbour's value by option. Any other method (4 as
-                        // passed from BaseTool) interpolates along the network.
-                        if (Convert.ToInt32(AssignMethod) == 3) //Neighbor
+                        // The neighbour method picks one neighbour's value by option. Any other
+                        // method (network interpolation as passed from BaseTool) interpolates along
+                        // the network.
+                        if (AssignMethod == (int)InterpolationToolParameters.AssignMethod.NetworkNeighobour)
                         {
                             // A target that is not in the network gets no value, and no entry is
                             // added to the hash.
@@ -713,7 +713,7 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
 
                             switch (Assignmode)
                             {
-                                case 0: //Nearest node
+                                case (int)InterpolationToolParameters.AssignOption.ClosestNode:
                                     sourceMuidToCopyValueFrom = GetClosest(
                                         nodeMUID, 
                                         targetMUTable,
@@ -722,7 +722,7 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
                                         sourceField, 
                                         nullValue);
                                     break;
-                                case 1: //Upstream Element
+                                case (int)InterpolationToolParameters.AssignOption.UpstreamElement:
                                     sourceMuidToCopyValueFrom = GetClosest(
                                         nodeMUID, 
                                         targetMUTable,
@@ -731,7 +731,7 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
                                         sourceField,
                                         nullValue);
                                     break;
-                                case 3: //Upstream Max Value
+                                case (int)InterpolationToolParameters.AssignOption.UpstreamMaxValue:
                                     sourceMuidToCopyValueFrom = GetMax(
                                         connections.UpstreamFeatures, 
                                         sourceMUTable, 
@@ -739,7 +739,7 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
                                         out maxval,
                                         nullValue);
                                     break;
-                                case 4: //Upstream Min Value
+                                case (int)InterpolationToolParameters.AssignOption.UpstreamMinValue:
                                     sourceMuidToCopyValueFrom = GetMin(
                                         connections.UpstreamFeatures,
                                         sourceMUTable,
@@ -747,7 +747,7 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
                                         out minval,
                                         nullValue);
                                     break;
-                                case 2: //Downstream Element
+                                case (int)InterpolationToolParameters.AssignOption.DownstreamElement:
 
                                     sourceMuidToCopyValueFrom = GetClosest(
                                         nodeMUID,
@@ -757,7 +757,7 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
                                         sourceField,
                                         nullValue);
                                     break;
-                                case 5: //Downstream Max value
+                                case (int)InterpolationToolParameters.AssignOption.DownlstreamMaxValue:
 
                                     sourceMuidToCopyValueFrom = GetMax(
                                         connections.DownstreamFeatures,
@@ -766,7 +766,7 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
                                         out maxval,
                                         nullValue);
                                     break;
-                                case 6: //Downstream Min value
+                                case (int)InterpolationToolParameters.AssignOption.DownstreamMinValue:
 
                                     sourceMuidToCopyValueFrom = GetMin(
                                         connections.DownstreamFeatures,
@@ -775,7 +775,7 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
                                         out minval,
                                         nullValue);
                                     break;
-                                case 7: //Neighbor Max Value
+                                case (int)InterpolationToolParameters.AssignOption.MaxValueNeighbours:
 
                                     sourceMuidToCopyValueFrom = GetMax(
                                         MergeFeatureLists(connections),
@@ -784,12 +784,12 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
                                         out maxval,
                                         nullValue);
                                     break;
-                                case 8: //Neighbor Min value
+                                case (int)InterpolationToolParameters.AssignOption.MinValueNeighbours:
                                     sourceMuidToCopyValueFrom = GetMin(
                                         MergeFeatureLists(connections),
                                         sourceMUTable,
                                         sourceField,
-                                        out maxval,
+                                        out minval,
                                         nullValue);
                                     break;
                             }
@@ -817,12 +817,10 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
                             sourceField, 
                             MaxHops, 
                             0, 
-                            out minval, 
-                            out maxval))
+                            out double interpolatedValue, 
+                            out double distance))
                         {
-                            // minval receives the interpolated value from NetInterpolate. The last
-                            // out parameter is a distance, not a max.
-                            nodeToValueHash[nodeMUID] = minval;
+                            nodeToValueHash[nodeMUID] = interpolatedValue;
                         }
                     }
                     _workItem.EventTopics["StatusUpdate"].Fire(this, new StatusInfoEventArgs("Interpolation", false, TraceEventType.Information, -1, 100));

@@ -465,12 +465,12 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
             double[] valueArr;
             // The two arrays stay paired: slot k holds a distance and its value. Unused slots hold
             // MaxValue as their distance so they sort to the end.
-            double[] dInterpolated = new double[maxpoints];
+            double[] distances = new double[maxpoints];
             valueArr = new double[maxpoints];
             int i = 0;
             for (; i < maxpoints; i++)
             {
-                dInterpolated[i] = double.MaxValue;
+                distances[i] = double.MaxValue;
                 valueArr[i] = 0;
             }
             i = 0;
@@ -517,25 +517,25 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
                     && double.TryParse(attribValue.ToString(), out val)
                     && !(isAsMissingVal && val == dAsMissingVal))
                 {
-                    dInterpolated[i] = tempDist;
+                    distances[i] = tempDist;
                     valueArr[i] = Convert.ToDouble(attribValue);
                     i++;
                 }
-                else if (tempDist <= SearchTol && tempDist < dInterpolated[maxpoints - 1])
+                else if (tempDist <= SearchTol && tempDist < distances[maxpoints - 1])
                 {
                     
                     if (double.TryParse(attribValue.ToString(), out val) && !(isAsMissingVal && val == dAsMissingVal))
                     {
-                        dInterpolated[maxpoints - 1] = tempDist;
+                        distances[maxpoints - 1] = tempDist;
                         valueArr[maxpoints - 1] = val;
                     }
                 }
-                Array.Sort(dInterpolated, valueArr);
+                Array.Sort(distances, valueArr);
             }
 
             // Sorts the distances ascending and carries the values along with them. The MaxValue
             // slots end up last.
-            Array.Sort(dInterpolated, valueArr);
+            Array.Sort(distances, valueArr);
             // double.MinValue means that no source was usable. The caller must treat it as "no
             // result", not as a value.
             if (0==i) return double.MinValue;
@@ -545,11 +545,11 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
                 int k;
                 // An exact hit makes weighting by 1/d impossible. Instead, the values at distance
                 // 0 are averaged. For example, hits of 4 and 6 give 5.
-                if (dInterpolated[0] == 0)
+                if (distances[0] == 0)
                 {
                     tempDist = 0;
                     k = 0;
-                    while (k < i && dInterpolated[k] == 0)
+                    while (k < i && distances[k] == 0)
                     {
                         tempDist += valueArr[k];
                         k++; //count number of exact hits
@@ -563,8 +563,8 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
                 // distance 1 and 20 at distance 3 give (10 + 6.67) / (1 + 0.333) = 12.5.
                 for (k = 0; k < i; k++)
                 {
-                    top += valueArr[k] / dInterpolated[k];
-                    bottom += 1.0 / dInterpolated[k];
+                    top += valueArr[k] / distances[k];
+                    bottom += 1.0 / distances[k];
                 }
             }
             return top / bottom;

@@ -150,7 +150,7 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
         /// <param name="isValAsMissing">
         ///     Indicates if value is considered missing.
         /// </param>
-        /// /// <param name="strVal">
+        /// <param name="strVal">
         ///     Indicates value to be considered missing.
         /// </param>
         /// <returns>
@@ -228,7 +228,7 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
                         }
                         if (changestatusF > -1)
                         {
-                            string muid6 = null;
+                            string statusMuid = null;
                             // Status rows for the item are deleted first, so each item keeps
                             // exactly one status entry after the insert, not a growing history.
                             var statuses = _dataTables["m_Status"].GetMUIDs("ItemMUID", muid);
@@ -240,7 +240,7 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
                             data.Add("FieldName", targetField);
                             data.Add("StatusText", newstatusF);
 
-                            _dataTables["m_Status"].InsertByCommand(ref muid6, null, data);
+                            _dataTables["m_Status"].InsertByCommand(ref statusMuid, null, data);
                         }
                     }
                 }
@@ -405,14 +405,14 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
                         }
                         if (changestatusF > -1)
                         {
-                            string muid6 = null;
+                            string statusMuid = null;
                             _dataTables["m_Status"].MultiDeleteByCommand(_dataTables["m_Status"].GetMUIDs("ItemMUID", muid));
                             var data = new Dictionary<string, object>();
                             data.Add("ItemMUID", muid);
                             data.Add("TableName", targetTable);
                             data.Add("FieldName", targetField);
                             data.Add("StatusText", newstatusF);
-                            _dataTables["m_Status"].InsertByCommand(ref muid6, null, data);
+                            _dataTables["m_Status"].InsertByCommand(ref statusMuid, null, data);
                         }
                     }
                 }
@@ -841,7 +841,7 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
                         }
                         if (changestatusF > -1)
                         {
-                            string muid6 = null;
+                            string statusMuid = null;
                             var statuses = _dataTables["m_Status"].GetMUIDs("ItemMUID", nodeMUID);
                             _dataTables["m_Status"].MultiDeleteByCommand(statuses);
 
@@ -851,7 +851,7 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
                             data.Add("FieldName", targetField);
                             data.Add("StatusText", newstatusF);
 
-                            _dataTables["m_Status"].InsertByCommand(ref muid6, null, data);
+                            _dataTables["m_Status"].InsertByCommand(ref statusMuid, null, data);
                         }
 
                         SetValueByType(targetTable, nodeMUID, targetField, targetValue);
@@ -873,12 +873,12 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
         }
 
         /// <summary>
-        /// Dustance sqared between 2 points.
+        /// Distance squared between 2 points.
         /// </summary>
         /// <param name="p1">
         /// 
         /// </param>
-        /// /// <param name="p2">
+        /// <param name="p2">
         /// 
         /// </param>
         /// <returns>
@@ -1043,22 +1043,22 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
         /// </summary>
         public List<string> MergeFeatureLists(INetworkConnections connections)
         {
-            List<string> downstreamFeatures = connections.UpstreamFeatures;
+            List<string> mergedFeatures = connections.UpstreamFeatures;
             if (null == connections.DownstreamFeatures)
             {
-                return downstreamFeatures;
+                return mergedFeatures;
             }
 
-            if (downstreamFeatures != null)
+            if (mergedFeatures != null)
             {
-                downstreamFeatures.AddRange(connections.DownstreamFeatures);
+                mergedFeatures.AddRange(connections.DownstreamFeatures);
             }
             else
             {
-                downstreamFeatures = connections.DownstreamFeatures;
+                mergedFeatures = connections.DownstreamFeatures;
             }
 
-            return downstreamFeatures;
+            return mergedFeatures;
         }
 
         /// <summary>

@@ -35,9 +35,7 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
         /// </param>
         public void DoProcess(InterpolationToolParameters param, WorkItem workItem, bool bPreviewMode)
         {
-            // A processor is created here and then created again below; only the second one is
-            // used.
-            Assigner = new AutoAssignProcessor(workItem);            
+            Assigner = new AutoAssignProcessor(workItem) { PreviewMode = bPreviewMode };
             _bPreviewMode = bPreviewMode;
             _workItem = workItem;
             Param = param;
@@ -66,7 +64,6 @@ namespace LANNOLOR.Amelia.Tools.InterpolationEngine
             // not put back if the assignment throws.
             CultureInfo c = Thread.CurrentThread.CurrentCulture;
 
-            Assigner = new AutoAssignProcessor(_workItem) { PreviewMode = bPreviewMode };
             IDataTableContainer dataTables = workItem.Services.Get<IDataTableContainer>(true);
             // Every write of the chosen method runs inside one transaction. The finally block ends
             // it even after an exception, so a failed run never leaves it open.
